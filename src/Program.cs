@@ -112,8 +112,18 @@ namespace The_Last_Of_Us_1._00_Debug_enabler
             {
                 // Replace swaps every ".bin" in the path. File.Copy throws if the backup already
                 // exists, or if the name has no ".bin" and so names the source itself. Either way
-                // the file is left unpatched.
-                File.Copy(file,file.ToString().Replace(".bin", ".bak"));
+                // the run is refused with exit code 255 and the file is left unpatched.
+                try
+                {
+                    File.Copy(file,file.ToString().Replace(".bin", ".bak"));
+                }
+                catch (IOException e)
+                {
+                    Console.WriteLine(e.Message);
+                    Console.WriteLine("aborting....");
+
+                    Environment.Exit(255);
+                }
 
                 // The whole file is read into memory before being overwritten in place.
                 TLOFUPatchFile(file, file);

@@ -54,6 +54,16 @@ public class ProgramTests : IDisposable
         Assert.Contains("Already ran", output);
         Assert.Equal(Find, File.ReadAllBytes(InFolder("eboot.bin")));
         Assert.False(File.Exists(InFolder("eboot.hash")));
+
+        // A backup beside a file elsewhere refuses the run the same way, without a crash.
+        File.Delete(InFolder("eboot.bak"));
+        Directory.CreateDirectory(InFolder("game"));
+        File.WriteAllBytes(InFolder("game/eboot.bak"), []);
+        File.WriteAllBytes(InFolder("game/eboot.bin"), Find);
+
+        Assert.Equal(255, Run("game/eboot.bin").Code);
+        Assert.Equal(Find, File.ReadAllBytes(InFolder("game/eboot.bin")));
+        Assert.False(File.Exists(InFolder("eboot.hash")));
     }
 
     [Fact]
