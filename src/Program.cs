@@ -32,7 +32,7 @@ namespace The_Last_Of_Us_1._00_Debug_enabler
             }
             for (int i = 0; i < TLOFUFind.Length; i++)
             {
-                if (!(TLOFUFind[i] == sequence[position + i]))
+                if (TLOFUFind[i] != sequence[position + i])
                 {
                     return false;
                 }
@@ -58,7 +58,7 @@ namespace The_Last_Of_Us_1._00_Debug_enabler
                     {
                        for (int j = 0; j < TLOFUFind.Length; j++)
                         {
-                            base_array[i + j] = (TLOFUReplaces[j]);
+                            base_array[i + j] = TLOFUReplaces[j];
 
                         }
 
@@ -115,7 +115,7 @@ namespace The_Last_Of_Us_1._00_Debug_enabler
                 // the run is refused with exit code 255 and the file is left unpatched.
                 try
                 {
-                    File.Copy(file,file.ToString().Replace(".bin", ".bak"));
+                    File.Copy(file,file.Replace(".bin", ".bak"));
                 }
                 catch (IOException e)
                 {
