@@ -82,14 +82,14 @@ namespace The_Last_Of_Us_1._00_Debug_enabler
 
 
 
-            StringBuilder md5V2 = new StringBuilder();
+            StringBuilder md5 = new StringBuilder();
             for (int i = 0; i < hashBytes.Length; i++)
             {
                 // Each byte gives two lowercase hex digits, so 16 bytes give a 32-character
                 // string.
-                md5V2.Append(hashBytes[i].ToString("x2"));
+                md5.Append(hashBytes[i].ToString("x2"));
             }
-            return md5V2.ToString();
+            return md5.ToString();
 
 
         }
